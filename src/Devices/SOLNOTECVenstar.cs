@@ -24,7 +24,8 @@ namespace SOLNOTEC.Devices
 		//
 		// USN: "81-22-97-E8::venstar:thermostat:ecp"
 		// ST: "venstar:thermostat:ecp"
-		static readonly Regex cUSNParser = new Regex(@"^([^:]*)::([^:]*)$", RegexOptions.IgnoreCase);
+		// Group 1 is the MAC and group 2 the type after "::".
+		static readonly Regex cUSNParser = new Regex(@"^([^:]*)::(.*)$", RegexOptions.IgnoreCase);
 
 		/// <summary>
 		/// Returns a copy taken under mLock, so callers can enumerate it while discovery adds
@@ -95,7 +96,7 @@ namespace SOLNOTEC.Devices
 				// Unlink all the thermostats
 				foreach (var ThisObject in Thermostats)
 				{
-					ThisObject.Close();
+					ThisObject.Disconnect();
 				}
 				isLinked = false;
 			}
@@ -227,7 +228,7 @@ namespace SOLNOTEC.Devices
 							TarObject.MAC = ToMAC;
 							if (TarObject.Type == string.Empty)
 							{ // Try and fill in the empty type (in case it got missed)
-								TarObject.setType(USNMatch.Groups[3].Value);
+								TarObject.SetType(USNMatch.Groups[2].Value);
 							}
 						}
 					}
@@ -262,7 +263,7 @@ namespace SOLNOTEC.Devices
 					// A known unit is not fetched again here; only a moved URL is updated.
 					if (!dSameRoot(TarObject.Url, url))
 					{ // It has changed IP/URL
-						TarObject.setUrl(url);
+						TarObject.Connect(url);
 					}
 					return TarObject;
 				}
@@ -271,15 +272,15 @@ namespace SOLNOTEC.Devices
 			var NewObject = new VenstarThermostat(this, id, url) { onConsole = onConsole, onException = onException };
 			NewObject.setConsole(onConsole);
 			// The fetch runs outside mLock because it is a network call.
-			if (!NewObject.Fetch())
+			if (!NewObject.GetSettings())
 			{ // Unable to connect to thermostat
-				NewObject.Close();
+				NewObject.Disconnect();
 				return null;
 			}
 			else if (NewObject.ApiVersion < cMinApi)
 			{ // Thermostat firmware too old
 				onError?.Invoke($"{NewObject.Name} API {NewObject.ApiVersion} does not meet minimum {cMinApi}");
-				NewObject.Close();
+				NewObject.Disconnect();
 				return null;
 			}
 			bool WasLinked;
@@ -367,7 +368,7 @@ namespace SOLNOTEC.Devices
 			// A text snapshot taken before the fetch. An update is raised only if the unit's
 			// string form changed.
 			var TyLocal = e.ToString();
-			var TarObject = e.Fetch();
+			var TarObject = e.GetSettings();
 			if (TarObject)
 			{ // It's been fetched by the polling thread
 				e.setMissedPolls(0);

@@ -118,8 +118,8 @@ namespace SOLNOTEC.Devices
         public bool away { get { return _away; } }
         private void SetAway(bool b) { _away = b; }
 
-        internal int GetCounter() { return _counter; }
-        internal void SetCounter(int b) { _counter = b; }
+        internal int getMissedPolls() { return _counter; }
+        internal void setMissedPolls(int b) { _counter = b; }
 
         public override string ToString()
         {
@@ -156,7 +156,7 @@ namespace SOLNOTEC.Devices
             }
         }
 
-        internal void SetConsole(Action<string> action)
+        internal void setConsole(Action<string> action)
         {
             onConsole = action;
 
@@ -321,7 +321,7 @@ namespace SOLNOTEC.Devices
             PostWebRequest("/control", data);
             // Whether or not the post succeeded, the owner is told, so the shown state can be
             // refreshed.
-            _owner.duu(this);
+            _owner.dThermostat(this);
         }
 
         // Reads a value that may come back as a number or as a numeric string.
@@ -640,7 +640,7 @@ namespace SOLNOTEC.Devices
                     break;
             }
 
-            _owner.duu(this);
+            _owner.dThermostat(this);
         }
 
         private void SetTemp(double heat, double cool)
@@ -714,7 +714,7 @@ namespace SOLNOTEC.Devices
         {
             onConsole?.Invoke("SOLNOTEC VenstarThermostat " + Name + " Sync()");
 
-            _owner.duu(this);
+            _owner.dThermostat(this);
         }
     }
 }
