@@ -111,7 +111,9 @@ namespace Thermostat
 					{
 						var Body = new System.IO.StreamReader(Request.InputStream).ReadToEnd();
 						var Form = HttpUtility.ParseQueryString(Body);
-						var Error = Request.Url.AbsolutePath == "/control" ? xControl(Form) : xSettings(Form);
+						string Error;
+						try { Error = Request.Url.AbsolutePath == "/control" ? xControl(Form) : xSettings(Form); }
+						catch (FormatException) { Error = "invalid value"; }
 						Reply = Error == null ? new Dictionary<string, object> { ["success"] = true } : new Dictionary<string, object> { ["error"] = Error };
 						onConsole?.Invoke($"{name}: POST {Request.Url.AbsolutePath} {Body} -> {Error ?? "success"}");
 					}
