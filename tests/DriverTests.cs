@@ -61,6 +61,10 @@ namespace SOLNOTEC.Tests
 			Assert.Equal(1, InvalidIPs);
 			Assert.Contains("Old API 2 does not meet minimum 3", Errors);
 			Assert.True(Driver.isLinked && Driver.isOnline);
+			// A second Link announces only the unit that is new
+			Unit("127.0.1.4", "Attic");
+			Driver.Link(new[] { "127.0.1.1", "127.0.1.2:8080", "127.0.1.4:8080" });
+			Assert.Equal(new[] { "81-22-97-E8 Upstairs", "127.0.1.2:8080 Downstairs", "127.0.1.4:8080 Attic" }, Added.Select(b => b.ID + " " + b.Name));
 			using (var Empty = new SOLNOTECVenstar { discoverySeconds = 1 })
 			{
 				var EmptyErrors = new List<string>();

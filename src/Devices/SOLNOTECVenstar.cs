@@ -151,19 +151,22 @@ namespace SOLNOTEC.Devices
 				// Always do an initial discovery
 				dDiscover();
 				// Flag that we're linked
+				bool WasLinked;
 				lock (mLock)
 				{
 					// This is set only after the first discovery. dDiscovered announces new units
-					// only when linked, so the units found here are announced once, by the loop
-					// below.
+					// only when linked, so the units found by the first Link are announced once,
+					// by the loop below; a later Link's new units were announced by dDiscovered.
+					WasLinked = mIsLinked;
 					mIsLinked = true;
 				}
 				// Take a snapshot of the connected thermostats
 				var ThermostatsLocal = Thermostats;
-				// Announce each thermostat
+				// Announce each thermostat on the first Link
 				foreach (var ThisObject in ThermostatsLocal)
 				{
-					xAdd(ThisObject);
+					if (!WasLinked)
+						xAdd(ThisObject);
 				}
 				// Check for any successes
 				if (ThermostatsLocal.Count == 0)
