@@ -38,8 +38,8 @@ namespace SOLNOTEC.Devices
 
 		public int discoverySeconds
 		{ // Get/Set the number of seconds spent listening for thermostats
-			get { return mDSeconds; }
-			set { mDSeconds = value; }
+			get { return mDiscoverySeconds; }
+			set { mDiscoverySeconds = value; }
 		}
 		/// <summary>
 		/// Consecutive failed fetches allowed before a thermostat is marked unavailable. With the
@@ -47,14 +47,14 @@ namespace SOLNOTEC.Devices
 		/// </summary>
 		public int missedPolls
 		{ // Get/Set the number of missed polling attempts before declaring offline
-			get { return mMObject; }
-			set { mMObject = value; }
+			get { return mMissedPolls; }
+			set { mMissedPolls = value; }
 		}
 		public string pin
 		{ // Get the pin given
 			get { return mPin; }
 		}
-		void xPin(string b) { mPin = b; }
+		void SetPin(string b) { mPin = b; }
 		// Our list of thermostats
 		readonly List<VenstarThermostat> Items = new List<VenstarThermostat>();
 		// The polling FSM
@@ -64,9 +64,9 @@ namespace SOLNOTEC.Devices
 		// Keep a counter to trigger periodic discovery
 		int mCounter;
 		// Seconds to wait for devices to respond to discovery
-		int mDSeconds = 3;
+		int mDiscoverySeconds = 3;
 		// Missed polls
-		int mMObject = 2;
+		int mMissedPolls = 2;
 		// Range of addresses being targeted
 		List<string> mAddresses = new List<string>();
 		/// <summary>
@@ -94,9 +94,9 @@ namespace SOLNOTEC.Devices
 				// Polling stops first so no tick runs against thermostats that are being closed.
 				mPolling.Dispose();
 				// Unlink all the thermostats
-				foreach (var ThisObject in Thermostats)
+				foreach (var ThisThermostat in Thermostats)
 				{
-					ThisObject.Disconnect();
+					ThisThermostat.Disconnect();
 				}
 				isLinked = false;
 			}
@@ -111,9 +111,9 @@ namespace SOLNOTEC.Devices
 			onConsole?.Invoke("\tsetConsole");
 			// Pass down console and exception handlers
 			mPolling.onConsole = console;
-			foreach (var ThisObject in Thermostats)
+			foreach (var ThisThermostat in Thermostats)
 			{
-				ThisObject.setConsole(console);
+				ThisThermostat.setConsole(console);
 			}
 		}
 		// Begin or update monitoring of thermostats
@@ -127,17 +127,17 @@ namespace SOLNOTEC.Devices
 				pin = (pin ?? string.Empty).Trim();
 				// A short pin is zero-padded, so "42" becomes "0042". An empty pin stays empty,
 				// and a pin longer than 4 characters is not cut.
-				xPin(pin == string.Empty ? string.Empty : pin.PadLeft(4, '0'));
+				SetPin(pin == string.Empty ? string.Empty : pin.PadLeft(4, '0'));
 				// Save the valid addresses
-				var TyLocal = (addresses ?? new string[0])
+				var Trimmed = (addresses ?? new string[0])
 					.Select(b => b.Trim())
 					.Distinct()
 					.Where(b => b != string.Empty)
 					.ToList();
 				// Bad addresses are reported one by one, and linking carries on with the rest.
-				foreach (var ThisObject in TyLocal.Where(b => !dValid(b)))
+				foreach (var BadAddress in Trimmed.Where(b => !dValid(b)))
 				{ // Drop this address as it's poorly formed
-					onConsole?.Invoke($"SOLNOTECVenstar: Link() skipping invalid address '{ThisObject}'");
+					onConsole?.Invoke($"SOLNOTECVenstar: Link() skipping invalid address '{BadAddress}'");
 					onInvalidIP?.Invoke();
 				}
 				// Save the range of IPs for network searches
@@ -146,7 +146,7 @@ namespace SOLNOTEC.Devices
 					// Duplicates and blanks were removed above. The list is replaced as a whole
 					// under the lock, so a discovery snapshot sees either the old list or the new
 					// one.
-					mAddresses = TyLocal.Where(dValid).ToList();
+					mAddresses = Trimmed.Where(dValid).ToList();
 				}
 				// Always do an initial discovery
 				dDiscover();
@@ -163,10 +163,10 @@ namespace SOLNOTEC.Devices
 				// Take a snapshot of the connected thermostats
 				var ThermostatsLocal = Thermostats;
 				// Announce each thermostat on the first Link
-				foreach (var ThisObject in ThermostatsLocal)
+				foreach (var ThisThermostat in ThermostatsLocal)
 				{
 					if (!WasLinked)
-						xAdd(ThisObject);
+						xAdd(ThisThermostat);
 				}
 				// Check for any successes
 				if (ThermostatsLocal.Count == 0)
@@ -190,10 +190,10 @@ namespace SOLNOTEC.Devices
 			}
 		}
 		// Determine whether or not an address is well-formed. Addresses may contain a port, e.g. "192.168.4.2:80"
-		static bool dValid(string b)
+		static bool dValid(string address)
 		{
-			var TyLocal = (b ?? string.Empty).Split(':');
-			return !(TyLocal.Length > 2 || !System.Net.IPAddress.TryParse(TyLocal[0], out var _) || TyLocal.Length > 1 && (!int.TryParse(TyLocal[1], out var TySection) || TySection <= 0 || TySection >= 65536));
+			var Parts = (address ?? string.Empty).Split(':');
+			return !(Parts.Length > 2 || !System.Net.IPAddress.TryParse(Parts[0], out var _) || Parts.Length > 1 && (!int.TryParse(Parts[1], out var Port) || Port <= 0 || Port >= 65536));
 		}
 		// Scan the network once
 		void dDiscover()
@@ -203,40 +203,40 @@ namespace SOLNOTEC.Devices
 			{
 				try
 				{
-					List<string> TyLArray;
+					List<string> AddressesLocal;
 					lock (mLock)
 					{ // Take a snapshot of the potential IP subnets
-						TyLArray = mAddresses.ToList();
+						AddressesLocal = mAddresses.ToList();
 					}
 					List<SOLNOTECSsdpDevice> ssdpDevices;
 					using (var Engine = new SOLNOTECSsdp { onConsole = onConsole, onException = onException })
 					{
 						// Listens for at least one second and targets bare IPs, with any port
 						// stripped.
-						ssdpDevices = Engine.Search(cSearchTarget, Math.Max(1, discoverySeconds), TyLArray.Select(b => b.Split(':')[0]));
+						ssdpDevices = Engine.Search(cSearchTarget, Math.Max(1, discoverySeconds), AddressesLocal.Select(b => b.Split(':')[0]));
 					}
 					foreach (var DeviceInfo in ssdpDevices)
 					{ // Match the USN gleaned from SSDP because that matches up with the thermostat's MAC address
 						var USNMatch = cUSNParser.Match(DeviceInfo.USN);
 						// "81-22-97-E8::venstar:thermostat:ecp" yields "81-22-97-E8". Colons are
 						// removed and letters upper-cased so IDs compare consistently.
-						var ToMAC = USNMatch.Success ? USNMatch.Groups[1].Value.Replace(":", string.Empty).ToUpperInvariant() : string.Empty;
+						var FoundMAC = USNMatch.Success ? USNMatch.Groups[1].Value.Replace(":", string.Empty).ToUpperInvariant() : string.Empty;
 						// If the response has no Location, the thermostat's own address is used.
-						var ToURL = DeviceInfo.Location != string.Empty ? DeviceInfo.Location : $"http://{DeviceInfo.Address}/";
+						var FoundURL = DeviceInfo.Location != string.Empty ? DeviceInfo.Location : $"http://{DeviceInfo.Address}/";
 						// The MAC is used as the ID when available, so a unit that changes IP maps
 						// back to the same entry.
-						var TarObject = dDiscovered(ToMAC != string.Empty ? ToMAC : DeviceInfo.Address, ToURL);
-						if (TarObject != null && USNMatch.Success)
+						var Found = dDiscovered(FoundMAC != string.Empty ? FoundMAC : DeviceInfo.Address, FoundURL);
+						if (Found != null && USNMatch.Success)
 						{ // Save the MAC address
-							TarObject.MAC = ToMAC;
-							if (TarObject.Type == string.Empty)
+							Found.MAC = FoundMAC;
+							if (Found.Type == string.Empty)
 							{ // Try and fill in the empty type (in case it got missed)
-								TarObject.SetType(USNMatch.Groups[2].Value);
+								Found.SetType(USNMatch.Groups[2].Value);
 							}
 						}
 					}
 					// Attempt to connect directly to any addresses the search didn't find
-					foreach (var Address in TyLArray)
+					foreach (var Address in AddressesLocal)
 					{
 						var AddressIP = Address.Split(':')[0];
 						// An address that SSDP already answered is skipped. Any other is tried
@@ -260,15 +260,15 @@ namespace SOLNOTEC.Devices
 			onConsole?.Invoke($"SOLNOTECVenstar: dDiscovered({id}) URL={url}");
 			lock (mLock)
 			{ // Search our list of thermostats for this one
-				var TarObject = Items.FirstOrDefault(b => b.ID == id);
-				if (TarObject != null)
+				var Known = Items.FirstOrDefault(b => b.ID == id);
+				if (Known != null)
 				{ // This is a known and supported thermostat
 					// A known unit is not fetched again here; only a moved URL is updated.
-					if (!dSameRoot(TarObject.Url, url))
+					if (!dSameRoot(Known.Url, url))
 					{ // It has changed IP/URL
-						TarObject.Connect(url);
+						Known.Connect(url);
 					}
-					return TarObject;
+					return Known;
 				}
 			}
 			// This must be a newly discovered thermostat
@@ -307,16 +307,16 @@ namespace SOLNOTEC.Devices
 			return string.Equals((a ?? string.Empty).TrimEnd('/'), (b ?? string.Empty).TrimEnd('/'), StringComparison.OrdinalIgnoreCase);
 		}
 		// Something happened with a thermostat being added
-		internal void xAdd(VenstarThermostat e)
+		internal void xAdd(VenstarThermostat thermostat)
 		{
-			onConsole?.Invoke($"SOLNOTECVenstar: add({e})");
-			onAdd?.Invoke(e);
+			onConsole?.Invoke($"SOLNOTECVenstar: add({thermostat})");
+			onAdd?.Invoke(thermostat);
 		}
 		// Something happened with a thermostat being updated
-		internal void xUpdate(VenstarThermostat e)
+		internal void xUpdate(VenstarThermostat thermostat)
 		{
-			onConsole?.Invoke($"SOLNOTECVenstar: update({e})");
-			onUpdate?.Invoke(e);
+			onConsole?.Invoke($"SOLNOTECVenstar: update({thermostat})");
+			onUpdate?.Invoke(thermostat);
 		}
 		// Trigger a polling scan right away
 		public void Refresh()
@@ -330,28 +330,28 @@ namespace SOLNOTEC.Devices
 			onConsole?.Invoke("SOLNOTECVenstar: xTimedout");
 			try
 			{
-				var TyLocal = Thermostats;
+				var ThermostatsLocal = Thermostats;
 				mCounter++;
 				// With cSearchEvery at 10, a full scan runs on every tenth tick. It also runs
 				// whenever no thermostat is known or any thermostat is unregistered.
-				if (mCounter % cSearchEvery == 0 || TyLocal.Count == 0 ||
-					TyLocal.Any(b => !b.isRegistered))
+				if (mCounter % cSearchEvery == 0 || ThermostatsLocal.Count == 0 ||
+					ThermostatsLocal.Any(b => !b.isRegistered))
 				{ // Trigger network discovery every now and then
 					dDiscover();
-					TyLocal = Thermostats;
+					ThermostatsLocal = Thermostats;
 				}
 				// Check for online thermostats
-				var TyOnline = 0;
-				foreach (var ThisObject in TyLocal)
+				var OnlineCount = 0;
+				foreach (var ThisThermostat in ThermostatsLocal)
 				{
-					if (dThermostat(ThisObject))
-						++TyOnline;
+					if (dThermostat(ThisThermostat))
+						++OnlineCount;
 				}
-				isOnline = TyOnline > 0;
+				isOnline = OnlineCount > 0;
 				// An empty list counts as success, so the backoff does not grow when nothing is
 				// found. Any other poll with no unit online counts as a failure, and polling backs
 				// off, at most to 60 s.
-				if (TyOnline > 0 || TyLocal.Count == 0)
+				if (OnlineCount > 0 || ThermostatsLocal.Count == 0)
 				{
 					mPolling.Succeeded();
 				}
@@ -365,31 +365,31 @@ namespace SOLNOTEC.Devices
 				onException?.Invoke("SOLNOTECVenstar: xTimedout", e);
 			}
 		}
-		internal bool dThermostat(VenstarThermostat e)
+		internal bool dThermostat(VenstarThermostat thermostat)
 		{
-			onConsole?.Invoke($"SOLNOTECVenstar: dThermostat({e.ID})");
+			onConsole?.Invoke($"SOLNOTECVenstar: dThermostat({thermostat.ID})");
 			// A text snapshot taken before the fetch. An update is raised only if the unit's
 			// string form changed.
-			var TyLocal = e.ToString();
-			var TarObject = e.GetSettings();
-			if (TarObject)
+			var Before = thermostat.ToString();
+			var Fetched = thermostat.GetSettings();
+			if (Fetched)
 			{ // It's been fetched by the polling thread
-				e.setMissedPolls(0);
-				e.isAvailable = true;
+				thermostat.setMissedPolls(0);
+				thermostat.isAvailable = true;
 			}
 			else
 			{ // Count the missed poll
-				e.setMissedPolls(e.getMissedPolls() + 1);
+				thermostat.setMissedPolls(thermostat.getMissedPolls() + 1);
 				// A unit stays available until the miss count reaches missedPolls. Any successful
 				// fetch resets the count to zero.
-				if (e.getMissedPolls() >= missedPolls)
+				if (thermostat.getMissedPolls() >= missedPolls)
 				{
-					e.isAvailable = false;
+					thermostat.isAvailable = false;
 				}
 			}
-			if (e.ToString() != TyLocal)
-				xUpdate(e);
-			return TarObject;
+			if (thermostat.ToString() != Before)
+				xUpdate(thermostat);
+			return Fetched;
 		}
 	}
 }
