@@ -41,7 +41,7 @@ namespace SOLNOTEC.Devices
         private bool _fanRunning;
         private bool _schedule;
         private bool _away;
-        private int _counter;
+        private int _missedPolls;
 
         internal VenstarThermostat(SOLNOTECVenstar owner, string key, string url)
         {
@@ -118,8 +118,8 @@ namespace SOLNOTEC.Devices
         public bool away { get { return _away; } }
         private void SetAway(bool b) { _away = b; }
 
-        internal int getMissedPolls() { return _counter; }
-        internal void setMissedPolls(int b) { _counter = b; }
+        internal int getMissedPolls() { return _missedPolls; }
+        internal void setMissedPolls(int b) { _missedPolls = b; }
 
         public override string ToString()
         {
@@ -239,10 +239,10 @@ namespace SOLNOTEC.Devices
                             return false;
                         }
 
-                        SetApiVersion((int)T_ulong(json, "api_ver", 0));
-                        SetType(T_string(json, "type", Type));
-                        Model = T_string(json, "model", "v5.1");
-                        FirmwareVersion = T_string(json, "firmware", string.Empty);
+                        SetApiVersion((int)ReadNumber(json, "api_ver", 0));
+                        SetType(ReadString(json, "type", Type));
+                        Model = ReadString(json, "model", "v5.1");
+                        FirmwareVersion = ReadString(json, "firmware", string.Empty);
                     }
 
                     JObject settings = GetWebRequest("/settings");
@@ -305,7 +305,7 @@ namespace SOLNOTEC.Devices
                         return true;
                     }
 
-                    _owner.onError?.Invoke(Name + " set error " + T_string(result, "error", "unknown") + ", " + data + ")");
+                    _owner.onError?.Invoke(Name + " set error " + ReadString(result, "error", "unknown") + ", " + data + ")");
                 }
             }
             catch (Exception ex)
@@ -325,7 +325,7 @@ namespace SOLNOTEC.Devices
         }
 
         // Reads a value that may come back as a number or as a numeric string.
-        private static double T_ulong(JObject json, string key, double fallback)
+        private static double ReadNumber(JObject json, string key, double fallback)
         {
             var token = json[key];
             if (token == null || token.Type == JTokenType.Null)
@@ -344,7 +344,7 @@ namespace SOLNOTEC.Devices
             return value;
         }
 
-        private static string T_string(JObject json, string key, string fallback)
+        private static string ReadString(JObject json, string key, string fallback)
         {
             var token = json[key];
             if (token != null && token.Type != JTokenType.Null)
@@ -364,7 +364,7 @@ namespace SOLNOTEC.Devices
         // A maximum heat setpoint below 40 can only be Celsius; without it the units setting decides.
         private static bool IsCelsius(JObject json)
         {
-            double heatMax = T_ulong(json, "heattempmax", double.NaN);
+            double heatMax = ReadNumber(json, "heattempmax", double.NaN);
             if (!double.IsNaN(heatMax) && heatMax > 0)
             {
                 // A maximum of 37 means Celsius, 99 means Fahrenheit; zero or a missing value
@@ -372,7 +372,7 @@ namespace SOLNOTEC.Devices
                 return heatMax < 40;
             }
 
-            return T_ulong(json, "tempunits", 0) == 1;
+            return ReadNumber(json, "tempunits", 0) == 1;
         }
 
         /// <summary>converts a thermostat API temperature (<c>apiCelsius</c> unit) to the
@@ -416,13 +416,13 @@ namespace SOLNOTEC.Devices
             // leave isCentigrade as set here.
             isCentigrade = apiCelsius;
 
-            hasHumidity = T_ulong(json, "hum", 0) > 0;
+            hasHumidity = ReadNumber(json, "hum", 0) > 0;
 
             modes.Add("Off", "0");
 
             // A reported value of 1, 2 or 3 narrows the list; any other value, including a missing
             // one, offers every mode.
-            switch ((int)T_ulong(json, "availablemodes", 0))
+            switch ((int)ReadNumber(json, "availablemodes", 0))
             {
                 case 1:
                     modes.Add("Heat", "1");
@@ -483,7 +483,7 @@ namespace SOLNOTEC.Devices
         {
             onConsole?.Invoke("SOLNOTEC VenstarThermostat " + Name + " HandleStatus");
 
-            var name = T_string(json, "name", string.Empty);
+            var name = ReadString(json, "name", string.Empty);
             if (name != string.Empty)
             {
                 Name = name;
@@ -494,12 +494,12 @@ namespace SOLNOTEC.Devices
             // The step follows the UI unit: half degrees in Celsius, whole degrees in Fahrenheit.
             double step = isCentigrade ? 0.5 : 1d;
 
-            heat.min = ApiToDisplay(T_ulong(json, "heattempmin", apiCelsius ? 2 : 35));
-            heat.max = ApiToDisplay(T_ulong(json, "heattempmax", apiCelsius ? 37 : 99));
+            heat.min = ApiToDisplay(ReadNumber(json, "heattempmin", apiCelsius ? 2 : 35));
+            heat.max = ApiToDisplay(ReadNumber(json, "heattempmax", apiCelsius ? 37 : 99));
             heat.step = step;
 
-            cool.min = ApiToDisplay(T_ulong(json, "cooltempmin", apiCelsius ? 2 : 35));
-            cool.max = ApiToDisplay(T_ulong(json, "cooltempmax", apiCelsius ? 37 : 99));
+            cool.min = ApiToDisplay(ReadNumber(json, "cooltempmin", apiCelsius ? 2 : 35));
+            cool.max = ApiToDisplay(ReadNumber(json, "cooltempmax", apiCelsius ? 37 : 99));
             cool.step = step;
 
             auto.min = Math.Min(heat.min, cool.min);
@@ -508,7 +508,7 @@ namespace SOLNOTEC.Devices
 
             // A missing field keeps the previous value, here and for the setpoints, fan and state
             // below.
-            SetApiMode((int)T_ulong(json, "mode", apiMode));
+            SetApiMode((int)ReadNumber(json, "mode", apiMode));
             acMode = apiMode.ToString();
             isOn = apiMode != 0;
             currentMode = ModeName(apiMode);
@@ -517,20 +517,20 @@ namespace SOLNOTEC.Devices
             if (hasCurrentTemp)
             {
                 currentTemp = Math.Round(apiCelsius == isCentigrade
-                    ? T_ulong(json, "spacetemp", 0)
+                    ? ReadNumber(json, "spacetemp", 0)
                     : isCentigrade
-                        ? (T_ulong(json, "spacetemp", 32) - 32) * 5 / 9
-                        : T_ulong(json, "spacetemp", 0) * 9 / 5 + 32, 1);
+                        ? (ReadNumber(json, "spacetemp", 32) - 32) * 5 / 9
+                        : ReadNumber(json, "spacetemp", 0) * 9 / 5 + 32, 1);
             }
 
             if (hasHumidity)
             {
-                humidity = T_ulong(json, "hum", humidity);
+                humidity = ReadNumber(json, "hum", humidity);
             }
 
-            SetHeatApi(T_ulong(json, "heattemp", heatApi));
-            SetCoolApi(T_ulong(json, "cooltemp", coolApi));
-            SetDelta(T_ulong(json, "setpointdelta", delta));
+            SetHeatApi(ReadNumber(json, "heattemp", heatApi));
+            SetCoolApi(ReadNumber(json, "cooltemp", coolApi));
+            SetDelta(ReadNumber(json, "setpointdelta", delta));
 
             heat.value = ApiToDisplay(heatApi);
             cool.value = ApiToDisplay(coolApi);
@@ -550,13 +550,13 @@ namespace SOLNOTEC.Devices
                     break;
             }
 
-            SetApiFan((int)T_ulong(json, "fan", apiFan));
+            SetApiFan((int)ReadNumber(json, "fan", apiFan));
             currentFanMode = LabelForValue(fanModes, apiFan.ToString());
 
-            SetState((int)T_ulong(json, "state", state));
-            SetFanRunning(T_ulong(json, "fanstate", 0) == 1);
-            SetSchedule(T_ulong(json, "schedule", 0) == 1);
-            SetAway(T_ulong(json, "away", 0) == 1);
+            SetState((int)ReadNumber(json, "state", state));
+            SetFanRunning(ReadNumber(json, "fanstate", 0) == 1);
+            SetSchedule(ReadNumber(json, "schedule", 0) == 1);
+            SetAway(ReadNumber(json, "away", 0) == 1);
 
             // Away wins over schedule; with neither set the unit is on hold.
             currentSmart = away ? cAway : schedule ? cSchedule : cHold;
