@@ -16,7 +16,7 @@ namespace SOLNOTEC.BaseClass
 		public override string ToString()
 		{
 			// A present sensor leaves this field empty; an absent one shows "NOT PRESENT".
-			return $"{id} / {name} / {kind} / {(isPresent == true ? string.Empty : "NOT PRESENT")} / {temperature} / {humidity} / {value} / {isWet}";
+			return $"{id} / {name} / {kind} / {(isPresent ? string.Empty : "NOT PRESENT")} / {temperature} / {humidity} / {value} / {isWet}";
 		}
 	}
 }

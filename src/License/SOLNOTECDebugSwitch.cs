@@ -96,22 +96,22 @@ namespace SOLNOTEC.License
             onConsole?.Invoke("SOLNOTEC debugSwitch set()");
 
             // Logging is on if it was on from start or either flag is set.
-            var b = _atStart || (_driverFlag?.isSet ?? false) || (_globalFlag?.isSet ?? false);
+            var shouldBeOn = _atStart || (_driverFlag?.isSet ?? false) || (_globalFlag?.isSet ?? false);
 
-            if (b != isOn)
+            if (shouldBeOn != isOn)
             {
-                CrestronConsole.PrintLine(_module + " - " + driverVersion + " logging " + (b ? "ON" : "OFF"));
+                CrestronConsole.PrintLine(_module + " - " + driverVersion + " logging " + (shouldBeOn ? "ON" : "OFF"));
 
-                SetIsOn(b);
+                SetIsOn(shouldBeOn);
 
                 // Logging is started when it turns on but never stopped when it turns off; only
                 // Dispose stops the logger.
-                if (b)
+                if (shouldBeOn)
                 {
                     StartLogging();
                 }
 
-                onChanged?.Invoke(b);
+                onChanged?.Invoke(shouldBeOn);
             }
         }
 
@@ -126,19 +126,19 @@ namespace SOLNOTEC.License
             }
         }
 
-        private void OnFlagException(string b, Exception ex)
+        private void OnFlagException(string message, Exception ex)
         {
-            onException?.Invoke(b, ex);
+            onException?.Invoke(message, ex);
         }
 
-        private void OnFlagChanged(bool b)
+        private void OnFlagChanged(bool isSet)
         {
             UpdateState();
         }
 
-        private void DisplayMessage(string b)
+        private void DisplayMessage(string message)
         {
-            CrestronConsole.PrintLine(_module + " - " + b);
+            CrestronConsole.PrintLine(_module + " - " + message);
         }
     }
 }

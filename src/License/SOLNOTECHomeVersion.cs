@@ -71,7 +71,7 @@ namespace SOLNOTEC.License
 
             _attempts++;
 
-            onConsole?.Invoke(System.String.Format("SOLNOTEC CrestronHomeVersion ReadVersion(version) {0}", _attempts));
+            onConsole?.Invoke(string.Format("SOLNOTEC CrestronHomeVersion ReadVersion(version) {0}", _attempts));
 
             try
             {
