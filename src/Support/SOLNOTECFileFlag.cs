@@ -36,11 +36,11 @@ namespace SOLNOTEC.Support
 			{
 				lock (mLock)
 				{
-					var TyNow = isSet;
-					if (TyNow == mWasSet)
+					var IsSetNow = isSet;
+					if (IsSetNow == mWasSet)
 						return;
-					mWasSet = TyNow;
-					onChanged?.Invoke(TyNow);
+					mWasSet = IsSetNow;
+					onChanged?.Invoke(IsSetNow);
 				}
 			}
 			catch (Exception e)

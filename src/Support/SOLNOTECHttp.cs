@@ -56,12 +56,12 @@ namespace SOLNOTEC.Support
 		}
 		string xSend(HttpMethod method, string path, HttpContent content, IDictionary<string, string> headers)
 		{
-			var TyUrl = mBase.TrimEnd('/') + "/" + (path ?? string.Empty).TrimStart('/');
-			onConsole?.Invoke($"SOLNOTECHttp: {method} {TyUrl}");
+			var Url = mBase.TrimEnd('/') + "/" + (path ?? string.Empty).TrimStart('/');
+			onConsole?.Invoke($"SOLNOTECHttp: {method} {Url}");
 			Response = null;
 			try
 			{
-				using (var Request = new HttpRequestMessage(method, TyUrl) { Content = content })
+				using (var Request = new HttpRequestMessage(method, Url) { Content = content })
 				using (var Cancel = new CancellationTokenSource(mTimeout))
 				{
 					if (mAccept != string.Empty)
@@ -76,7 +76,7 @@ namespace SOLNOTEC.Support
 			}
 			catch (Exception e)
 			{
-				onException?.Invoke($"SOLNOTECHttp: {method} {TyUrl}", e);
+				onException?.Invoke($"SOLNOTECHttp: {method} {Url}", e);
 				return null;
 			}
 		}

@@ -68,15 +68,15 @@ namespace SOLNOTEC.Support
 		// Stop polling; once this returns no tick is running or starts
 		public void Dispose()
 		{
-			Thread TyThread;
+			Thread Worker;
 			lock (mLock)
 			{
 				mStopped = true;
-				TyThread = mThread;
+				Worker = mThread;
 				Monitor.PulseAll(mLock);
 			}
-			if (TyThread != null && TyThread != Thread.CurrentThread)
-				TyThread.Join();
+			if (Worker != null && Worker != Thread.CurrentThread)
+				Worker.Join();
 		}
 		void xRun()
 		{
@@ -86,10 +86,10 @@ namespace SOLNOTEC.Support
 				{
 					while (!mStopped && !mNow)
 					{
-						var TyWait = mLast.AddSeconds(mInterval) - DateTime.UtcNow;
-						if (TyWait <= TimeSpan.Zero)
+						var Remaining = mLast.AddSeconds(mInterval) - DateTime.UtcNow;
+						if (Remaining <= TimeSpan.Zero)
 							break;
-						Monitor.Wait(mLock, TyWait);
+						Monitor.Wait(mLock, Remaining);
 					}
 					if (mStopped)
 						return;

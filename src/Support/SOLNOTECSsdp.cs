@@ -25,13 +25,13 @@ namespace SOLNOTEC.Support
 		public List<SOLNOTECSsdpDevice> Search(string target, int seconds, IEnumerable<string> addresses)
 		{
 			onConsole?.Invoke($"SOLNOTECSsdp: Search({target}, {seconds})");
-			var TyGroup = Environment.GetEnvironmentVariable("SSDP_GROUP");
-			var TyRequest = Encoding.ASCII.GetBytes($"M-SEARCH * HTTP/1.1\r\nHOST: {cGroup}:{cPort}\r\nMAN: \"ssdp:discover\"\r\nMX: {seconds}\r\nST: {target}\r\n\r\n");
-			foreach (var Address in new[] { string.IsNullOrEmpty(TyGroup) ? cGroup : TyGroup }.Concat(addresses ?? new string[0]))
+			var Group = Environment.GetEnvironmentVariable("SSDP_GROUP");
+			var Request = Encoding.ASCII.GetBytes($"M-SEARCH * HTTP/1.1\r\nHOST: {cGroup}:{cPort}\r\nMAN: \"ssdp:discover\"\r\nMX: {seconds}\r\nST: {target}\r\n\r\n");
+			foreach (var Address in new[] { string.IsNullOrEmpty(Group) ? cGroup : Group }.Concat(addresses ?? new string[0]))
 			{
 				try
 				{
-					mClient.Send(TyRequest, TyRequest.Length, new IPEndPoint(IPAddress.Parse(Address), cPort));
+					mClient.Send(Request, Request.Length, new IPEndPoint(IPAddress.Parse(Address), cPort));
 				}
 				catch (Exception e)
 				{
@@ -40,22 +40,22 @@ namespace SOLNOTEC.Support
 			}
 			var Found = new List<SOLNOTECSsdpDevice>();
 			var Until = DateTime.UtcNow.AddSeconds(seconds);
-			for (var TyLeft = Until - DateTime.UtcNow; TyLeft > TimeSpan.Zero; TyLeft = Until - DateTime.UtcNow)
+			for (var Remaining = Until - DateTime.UtcNow; Remaining > TimeSpan.Zero; Remaining = Until - DateTime.UtcNow)
 			{
-				if (!mClient.Client.Poll((int)(TyLeft.TotalMilliseconds * 1000), SelectMode.SelectRead))
+				if (!mClient.Client.Poll((int)(Remaining.TotalMilliseconds * 1000), SelectMode.SelectRead))
 					break;
 				var From = new IPEndPoint(IPAddress.Any, 0);
-				string TyAnswer;
+				string Answer;
 				try
 				{
-					TyAnswer = Encoding.ASCII.GetString(mClient.Receive(ref From));
+					Answer = Encoding.ASCII.GetString(mClient.Receive(ref From));
 				}
 				catch (SocketException e)
 				{ // e.g. an address with nothing listening on the port
 					onConsole?.Invoke($"SOLNOTECSsdp: Search receive {e.SocketErrorCode}");
 					continue;
 				}
-				var Headers = TyAnswer.Split('\n')
+				var Headers = Answer.Split('\n')
 					.Select(b => b.Split(new[] { ':' }, 2))
 					.Where(b => b.Length == 2)
 					.GroupBy(b => b[0].Trim().ToUpperInvariant())
